@@ -1,0 +1,60 @@
+using System.Collections.Generic;
+
+namespace UiPath.WebAppDotNetHook
+{
+    /// <summary>
+    /// Normalizes a raw result into a dictionary, whether it arrived as a map or as serialized
+    /// JSON.
+    /// </summary>
+    internal struct RequestResult
+    {
+        public readonly RequestResultCode Status;
+        public readonly Dictionary<string, object> Data;
+
+        public RequestResult(RequestResultRaw rawResult)
+        {
+            Status = rawResult.Status;
+            Data = null;
+
+            // Data is already populated as a map
+            Dictionary<string, object> asMap = rawResult.Data as Dictionary<string, object>;
+            if (asMap != null)
+            {
+                Data = asMap;
+                return;
+            }
+
+            // Data contains a map as a serialized json string 
+            string asSerializedMap = rawResult.Data as string;
+            if (asSerializedMap == null)
+            {
+                // Any Data that is neither a map nor a string, including null, marks the result as
+                // having the wrong format.
+                Status = RequestResultCode.ScriptResultDoesNotHaveExpectedFormat;
+                return;
+            }
+
+            // Status stays as given even if parsing fails, so Data can be null while the Status is
+            // Success.
+            Data = JsonTools.JsonToDict(asSerializedMap);
+        }
+    }
+
+    internal struct RequestResultRaw
+    {
+        public readonly RequestResultCode Status;
+        public readonly object Data;
+
+        public RequestResultRaw(RequestResultCode s)
+        {
+            Status = s;
+            Data = null;
+        }
+
+        public RequestResultRaw(RequestResultCode s, object d)
+        {
+            Status = s;
+            Data = d;
+        }
+    }
+}
