@@ -26,11 +26,11 @@ namespace UiPath.WebAppDotNetHook
         /// </summary>
         private readonly Dictionary<string, string> _codeGenScripts = new Dictionary<string, string>
         {
-            { EnableTracingScriptName, CodeGenScripts.GetShouldEnableTracingScript() },
-            { TestUtilityScriptsLoadedScriptName,  CodeGenScripts.GetTestUtilityScriptsLoaded() },
-            { WrapInputsScriptName,  CodeGenScripts.GetWrapInputs() },
-            { InjectedTriggerBeforeInputsScriptName,  CodeGenScripts.GetInjectedScriptTriggerBeforeInputs() },
-            { InjectedTriggerAfterInputsScriptName,  CodeGenScripts.GetInjectedScriptTriggerAfterInputs() }
+            { EnableTracingScriptName, CodeGenScripts.ShouldEnableTracingScript },
+            { TestUtilityScriptsLoadedScriptName,  CodeGenScripts.TestUtilityScriptsLoaded },
+            { WrapInputsScriptName,  CodeGenScripts.WrapInputs },
+            { InjectedTriggerBeforeInputsScriptName,  CodeGenScripts.InjectedScriptTriggerBeforeInputs },
+            { InjectedTriggerAfterInputsScriptName,  CodeGenScripts.InjectedScriptTriggerAfterInputs }
         };
 
         public ScriptResources()
