@@ -1,8 +1,11 @@
 #!/usr/bin/env bash
-# Builds the library, the other stand-ins, the tests and the example.
+# Builds the Windows API stand-in, the library, the other stand-ins, the tests and the example.
 # "./build.sh test" then runs the tests under Mono in a virtual X server.
 set -euo pipefail
 cd "$(dirname "$0")"
+
+gcc -shared -fPIC -O2 -Wall -o stubs/win32/libuser32.so stubs/win32/user32.c -lX11 -lXRes
+gcc -shared -fPIC -O2 -Wall -o stubs/win32/libkernel32.so stubs/win32/kernel32.c
 
 dotnet build tests/WebAppDotNetHook.Tests -c Release --nologo -v q
 
