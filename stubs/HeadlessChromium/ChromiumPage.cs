@@ -82,6 +82,8 @@ namespace HeadlessChromium
             new Thread(ReadReplies) { IsBackground = true, Name = "ChromiumPage replies" }.Start();
             await Send("Page.enable", null);
             await Send("Page.setLifecycleEventsEnabled", new JObject { ["enabled"] = true });
+            // Headless windows have a minimum width; the viewport takes the control's size exactly.
+            await Send("Emulation.setDeviceMetricsOverride", new JObject { ["width"] = width, ["height"] = height, ["deviceScaleFactor"] = 1, ["mobile"] = false });
         }
 
         /// <summary>

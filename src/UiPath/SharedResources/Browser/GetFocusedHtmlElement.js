@@ -1,0 +1,1 @@
+// Nothing in WebAppDotNetHook calls this script.

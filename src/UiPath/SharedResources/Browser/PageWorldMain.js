@@ -1,0 +1,1 @@
+// The page's main world needs nothing beyond the utility scripts.
