@@ -26,7 +26,7 @@ namespace UiPath.WebAppDotNetHook
             }
 
             BaseRequest inputView;
-            if (JsonTools.JObjectTo(inputRaw, out inputView))
+            if (JsonTools.JObjectTo(inputRaw, out inputView) && inputView != null)
             {
                 return new InputMessage { RequestRaw = inputRaw, BaseView = inputView };
             }

@@ -16,6 +16,7 @@ namespace UiPath.WebAppDotNetHook.Tests
 
         [Theory]
         [InlineData("not json")]
+        [InlineData("")]
         [InlineData("{\"messageId\":32}")]
         public void UnparsableRequestIsAJsonParseError(string request)
         {
