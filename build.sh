@@ -8,6 +8,7 @@ gcc -shared -fPIC -O2 -Wall -o stubs/win32/libuser32.so stubs/win32/user32.c -lX
 gcc -shared -fPIC -O2 -Wall -o stubs/win32/libkernel32.so stubs/win32/kernel32.c
 
 dotnet build tests/WebAppDotNetHook.Tests -c Release --nologo -v q
+dotnet build example -c Release --nologo -v q
 
 if [ "${1:-}" = test ]; then
     packages=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')
