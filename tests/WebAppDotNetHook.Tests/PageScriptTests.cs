@@ -74,6 +74,23 @@ namespace UiPath.WebAppDotNetHook.Tests
         }
 
         [Fact]
+        public void ElementThatIsNotThereIsAnsweredWithRetCodeZero()
+        {
+            var (_, attribute) = _f.Request(_f.WebView, "\"messageId\":10,\"customId\":\"999\",\"attrName\":\"id\"");
+            var (_, elem) = _f.Request(_f.WebView, "\"messageId\":3,\"customId\":\"999\"");
+
+            Assert.Equal(0, (int)attribute["retCode"]);
+            Assert.Equal(0, (int)elem["retCode"]);
+        }
+
+        [Fact]
+        public void RectangleOrFocusWithoutCustomIdIsAParseError()
+        {
+            Assert.Equal(RequestResultCode.InputErrorJsonParse, _f.Request(_f.Cef, "\"messageId\":4").code);
+            Assert.Equal(RequestResultCode.InputErrorJsonParse, _f.Request(_f.Cef, "\"messageId\":20").code);
+        }
+
+        [Fact]
         public void MessageWithoutAPageHandlerIsRefusedByThePage()
         {
             var (code, result) = _f.Request(_f.Cef, "\"messageId\":5,\"customId\":\"1\"");

@@ -1,3 +1,4 @@
+using System.Threading;
 using Xunit;
 
 namespace UiPath.WebAppDotNetHook.Tests
@@ -8,6 +9,26 @@ namespace UiPath.WebAppDotNetHook.Tests
         public void ProductVersionIsReadFromTheVersionResource()
         {
             Assert.Equal("23_4_81_50665", Product.Version);
+        }
+
+        [Fact]
+        public void InstanceIsCreatedOncePerThread()
+        {
+            _ = typeof(CefSharp.WinForms.ChromiumWebBrowser);
+            IWebApp first = null, second = null, current = null;
+            var thread = new Thread(() =>
+            {
+                first = WebApp.CreateInstance();
+                second = WebApp.CreateInstance();
+                current = WebApp.Instance;
+            });
+            thread.Start();
+            thread.Join();
+
+            Assert.Same(first, second);
+            Assert.Same(first, current);
+            Assert.True(first.IsAppCompatible);
+            Assert.NotEqual(first.GetMessagingEndpointName(), Ui.Run(() => WebApp.CreateInstance().GetMessagingEndpointName()));
         }
 
         [Fact]
