@@ -223,13 +223,20 @@ namespace HeadlessChromium
             }
         }
 
+        /// <summary>
+        /// Asks Chromium to close, which ends its child processes too, before removing its folder.
+        /// </summary>
         public void Dispose()
         {
-            _socket.Abort();
             try
             {
-                _process?.Kill();
-                _process?.WaitForExit(5000);
+                Send("Browser.close", null);
+                if (!_process.WaitForExit(5000))
+                {
+                    _process.Kill();
+                    _process.WaitForExit(5000);
+                }
+                _socket.Abort();
                 Directory.Delete(_userDataDir, true);
             }
             catch (Exception)
