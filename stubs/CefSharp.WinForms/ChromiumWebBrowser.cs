@@ -46,14 +46,40 @@ namespace CefSharp
         }
     }
 
+    public class BrowserHost
+    {
+        private readonly Task<ChromiumPage> _page;
+
+        internal BrowserHost(Task<ChromiumPage> page)
+        {
+            _page = page;
+        }
+
+        /// <summary>
+        /// Opens the page's developer tools once it has started; where and at which element is left to Chromium.
+        /// </summary>
+        public async Task ShowDevTools(object windowInfo = null, int inspectElementAtX = 0, int inspectElementAtY = 0)
+        {
+            await (await _page).OpenDevToolsAsync();
+        }
+    }
+
     public class Browser
     {
-        internal Browser(Frame mainFrame)
+        private readonly BrowserHost _host;
+
+        internal Browser(Task<ChromiumPage> page)
         {
-            MainFrame = mainFrame;
+            MainFrame = new Frame(page);
+            _host = new BrowserHost(page);
         }
 
         public Frame MainFrame { get; }
+
+        public BrowserHost GetHost()
+        {
+            return _host;
+        }
     }
 }
 
@@ -88,7 +114,7 @@ namespace CefSharp.WinForms
             if (_page == null)
             {
                 _page = ChromiumPage.StartAsync(Width, Height);
-                _browser = new Browser(new Frame(_page));
+                _browser = new Browser(_page);
                 Load();
             }
         }

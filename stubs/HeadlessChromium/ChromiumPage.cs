@@ -40,6 +40,7 @@ namespace HeadlessChromium
         private readonly ConcurrentDictionary<string, TaskCompletionSource<bool>> _loads = new ConcurrentDictionary<string, TaskCompletionSource<bool>>();
         private readonly object _sendLock = new object();
         private Process _process;
+        private Uri _socketUrl;
         private int _lastId;
 
         private ChromiumPage()
@@ -78,7 +79,8 @@ namespace HeadlessChromium
             _process.BeginOutputReadLine();
             _process.BeginErrorReadLine();
 
-            await _socket.ConnectAsync(new Uri(FindPageSocketUrl(ReadPort())), CancellationToken.None);
+            _socketUrl = new Uri(FindPageSocketUrl(ReadPort()));
+            await _socket.ConnectAsync(_socketUrl, CancellationToken.None);
             new Thread(ReadReplies) { IsBackground = true, Name = "ChromiumPage replies" }.Start();
             await Send("Page.enable", null);
             await Send("Page.setLifecycleEventsEnabled", new JObject { ["enabled"] = true });
@@ -148,6 +150,16 @@ namespace HeadlessChromium
                 throw new ScriptException((string)details["exception"]?["description"] ?? (string)details["text"]);
             }
             return reply["result"]?["value"];
+        }
+
+        /// <summary>
+        /// Headless Chromium has no window to show developer tools in, but serves their front end
+        /// for each page; opening them writes the page's address and that front end's to standard error.
+        /// </summary>
+        public async Task OpenDevToolsAsync()
+        {
+            string url = (string)await EvaluateAsync("location.href");
+            Console.Error.WriteLine($"DevTools of {url}: http://{_socketUrl.Authority}/devtools/inspector.html?ws={_socketUrl.Authority}{_socketUrl.AbsolutePath}");
         }
 
         private TaskCompletionSource<bool> LoadOf(string loaderId)

@@ -12,8 +12,11 @@ namespace Microsoft.Web.WebView2.Core
 {
     public class CoreWebView2
     {
-        internal CoreWebView2(string source, string documentTitle)
+        private readonly ChromiumPage _page;
+
+        internal CoreWebView2(ChromiumPage page, string source, string documentTitle)
         {
+            _page = page;
             Source = source;
             DocumentTitle = documentTitle;
         }
@@ -21,11 +24,9 @@ namespace Microsoft.Web.WebView2.Core
         public string Source { get; }
         public string DocumentTitle { get; }
 
-        /// <summary>
-        /// A headless page has no window to show developer tools in.
-        /// </summary>
         public void OpenDevToolsWindow()
         {
+            _page.OpenDevToolsAsync();
         }
     }
 }
@@ -72,7 +73,7 @@ namespace Microsoft.Web.WebView2.WinForms
             {
                 ChromiumPage page = await _page;
                 await page.NavigateAsync(Source.AbsoluteUri);
-                CoreWebView2 = new Core.CoreWebView2(Source.AbsoluteUri, (string)await page.EvaluateAsync("document.title"));
+                CoreWebView2 = new Core.CoreWebView2(page, Source.AbsoluteUri, (string)await page.EvaluateAsync("document.title"));
             }
             catch (Exception e)
             {
