@@ -199,12 +199,12 @@ namespace UiPath.WebAppDotNetHook
 
         public RequestResultCode GetTitle(out string title)
         {
-            return this.GetBrowserProperty(TitlePropertyInfo, out title);
+            return ChromiumShared.GetBrowserProperty(CoreWebView2, TitlePropertyInfo, out title);
         }
 
         public RequestResultCode GetURL(out string url)
         {
-            return this.GetBrowserProperty(URLPropertyInfo, out url);
+            return ChromiumShared.GetBrowserProperty(CoreWebView2, URLPropertyInfo, out url);
         }
 
         // -------------------------------------------------------------
@@ -212,8 +212,7 @@ namespace UiPath.WebAppDotNetHook
         // -------------------------------------------------------------
         RequestResultCode GetBrowserProperty<T>(PropertyInfo pInfo, out T outValue)
         {
-            // Reads the property from the raw element, not from CoreWebView2, even for
-            // PropertyInfo taken from the CoreWebView2 type.
+            // Reads the property from the raw element; title and URL are read from CoreWebView2.
             return ChromiumShared.GetBrowserProperty(VisualElement.RawElement, pInfo, out outValue);
         }
 

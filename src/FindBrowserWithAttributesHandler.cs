@@ -112,8 +112,8 @@ namespace UiPath.WebAppDotNetHook
                 // isBrowserReady 0.
                 return true; // after max retries and such - declare as not loaded
             }
-            // The script reports readystate as a string, and "0" here means the page has finished
-            // loading.
+            // The script reports readystate as a string, and "0" here means the page has not
+            // finished loading.
             return loadState == "0";
         }
     }

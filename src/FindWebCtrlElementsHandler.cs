@@ -34,9 +34,7 @@ namespace UiPath.WebAppDotNetHook
                 JsonTools.ExtractInteger(result, "retCode", out retCode) != RequestResultCode.Success ||
                 retCode <= 0 || !result.ContainsKey("results") || !(result["results"] is JArray))
             {
-                // Reports the status of the offsets call, not of this call, which was already
-                // checked as Success above.
-                return Error(offsetsResult.Status, "could not parse result json.");
+                return Error(rawResult.Status, "could not parse result json.");
             }
 
             try

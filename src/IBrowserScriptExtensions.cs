@@ -73,9 +73,14 @@ namespace UiPath.WebAppDotNetHook
             }
 
             Rect positionDataOfBrowser = positionOfBrowser.Value;
-            // The Value access throws if the topmost window position is null. Only the browser
-            // position is checked for null.
-            Rect topmostWindowPosition = tools.GetTopmostWindowPosition(browser.VisualElement).Value;
+            Rect? positionOfTopmostWindow = tools.GetTopmostWindowPosition(browser.VisualElement);
+            if (positionOfTopmostWindow == null)
+            {
+                WebAppLogger.Error("GetBrowserPositionData failed - could not get topmost window position.");
+                return null;
+            }
+
+            Rect topmostWindowPosition = positionOfTopmostWindow.Value;
             int topLeftX = (int)topmostWindowPosition.Left;
             int topLeftY = (int)topmostWindowPosition.Top;
 

@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace UiPath.WebAppDotNetHook
 {
@@ -242,7 +243,7 @@ namespace UiPath.WebAppDotNetHook
         /// </summary>
         public override void WriteJson(JsonWriter writer, TimeSpan value, JsonSerializer serializer)
         {
-            string converted = string.Format("{0}", value.TotalMilliseconds);
+            string converted = string.Format(CultureInfo.InvariantCulture, "{0}", value.TotalMilliseconds);
             writer.WriteValue(converted);
         }
 
@@ -252,7 +253,7 @@ namespace UiPath.WebAppDotNetHook
         /// </summary>
         public override TimeSpan ReadJson(JsonReader reader, Type objectType, TimeSpan existingValue, bool hasExistingValue, JsonSerializer serializer)
         {
-            Int32 intValue = Convert.ToInt32(reader.Value);
+            Int32 intValue = Convert.ToInt32(Convert.ToDouble(reader.Value, CultureInfo.InvariantCulture));
             return new TimeSpan(0, 0, 0, 0, intValue);
         }
     }

@@ -28,15 +28,21 @@ namespace UiPath.WebAppDotNetHook
             string asSerializedMap = rawResult.Data as string;
             if (asSerializedMap == null)
             {
-                // Any Data that is neither a map nor a string, including null, marks the result as
-                // having the wrong format.
-                Status = RequestResultCode.ScriptResultDoesNotHaveExpectedFormat;
+                // Any Data that is neither a map nor a string, including null, marks a successful
+                // result as having the wrong format; a failed one keeps its own status.
+                if (Status == RequestResultCode.Success)
+                {
+                    Status = RequestResultCode.ScriptResultDoesNotHaveExpectedFormat;
+                }
                 return;
             }
 
-            // Status stays as given even if parsing fails, so Data can be null while the Status is
-            // Success.
+            // A string that does not parse as a map is the wrong format too.
             Data = JsonTools.JsonToDict(asSerializedMap);
+            if (Data == null && Status == RequestResultCode.Success)
+            {
+                Status = RequestResultCode.ScriptResultDoesNotHaveExpectedFormat;
+            }
         }
     }
 

@@ -95,6 +95,19 @@ namespace UiPath.WebAppDotNetHook.Tests
         }
 
         [Fact]
+        public void TitleAndUrlOfTheWebView2BrowserAreReadFromItsCoreWebView2()
+        {
+            IBrowser browser = null;
+            string id = _f.IdOf(_f.WebView);
+            Ui.Run(() => WebApp.CreateInstance().FindBrowserFromId(id, out browser));
+
+            Assert.Equal(RequestResultCode.Success, browser.GetTitle(out string title));
+            Assert.Equal("Second test page", title);
+            Assert.Equal(RequestResultCode.Success, browser.GetURL(out string url));
+            Assert.Equal(_f.WebView.Source.AbsoluteUri, url);
+        }
+
+        [Fact]
         public void RectangleOfTheBrowserIsItsScreenRectangle()
         {
             Rectangle expected = _f.ScreenRectOf(_f.WebView);

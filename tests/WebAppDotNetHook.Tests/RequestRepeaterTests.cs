@@ -66,6 +66,7 @@ namespace UiPath.WebAppDotNetHook.Tests
             RequestResultRaw result = RequestRepeater.ExecuteScript(browser, "", "", "{}").Result;
 
             Assert.Equal(RequestResultCode.RequestRepeatJsonParseError, result.Status);
+            Assert.Equal(RequestResultCode.RequestRepeatJsonParseError, new RequestResult(result).Status);
             Assert.Single(browser.Scripts);
         }
 
