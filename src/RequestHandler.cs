@@ -287,8 +287,7 @@ namespace UiPath.WebAppDotNetHook
             if (!dataIsString || !resultToStringSuccess)
             {
                 WebAppLogger.Error("RawResultToJson failed - script result could not be converted to json.");
-                // Code 21 is the fixed fallback whenever either serialization fails.
-                return $"{{ \"resultCode\" : {21}, \"resultJson\" : \"\" }}";
+                return $"{{ \"resultCode\" : {(int)RequestResultCode.InvalidScriptResultJson}, \"resultJson\" : \"\" }}";
             }
 
             return resultJson;
