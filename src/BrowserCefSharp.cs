@@ -184,25 +184,24 @@ namespace UiPath.WebAppDotNetHook
             }
 
             var responseType = responseObject.GetType();
-            // Despite its name, this reads the response's Result property, which carries the
-            // script's return value.
-            var messageProperty = responseType.GetProperty(ResultPropertyName);
+            // The response's Result property carries the script's return value.
+            var responseResultProperty = responseType.GetProperty(ResultPropertyName);
             var successProperty = responseType.GetProperty(JavascriptResponseSuccessPropertyName);
             var errorProperty = responseType.GetProperty(JavascriptResponseMessagePropertyName);
 
-            if (messageProperty == null || successProperty == null || errorProperty == null)
+            if (responseResultProperty == null || successProperty == null || errorProperty == null)
             {
                 return false;
             }
 
-            var messageObject = messageProperty.GetValue(responseObject);
+            var responseResultObject = responseResultProperty.GetValue(responseObject);
             var successObject = successProperty.GetValue(responseObject);
             var errorObject = errorProperty.GetValue(responseObject);
 
             if (successObject is bool && (errorObject == null || errorObject is string))
             {
                 success = (bool)successObject;
-                result = messageObject;
+                result = responseResultObject;
                 // A null Message leaves errorMessage null rather than the empty default.
                 errorMessage = errorObject as string;
                 return true;

@@ -92,10 +92,10 @@ namespace UiPath.WebAppDotNetHook
         /// </summary>
         static private async Task<bool> IsBrowserLoading(IBrowser browser, TimeSpan? timeout)
         {
-            var os = browser.IsLoading(out var o);
-            if (os == RequestResultCode.Success)
+            var loadingStatus = browser.IsLoading(out var isLoading);
+            if (loadingStatus == RequestResultCode.Success)
             {
-                return o;
+                return isLoading;
             }
 
             // some browsers/pages frequently do not meet the above condition, fall back to js eval

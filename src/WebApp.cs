@@ -160,8 +160,8 @@ namespace UiPath.WebAppDotNetHook
                 return FindBrowserResultCode.AppNotCompatible;
             }
 
-            IFrameworkTools frameworktTools = FrameworkToolsFactory.CreateTools(hWnd);
-            if (frameworktTools == null)
+            IFrameworkTools frameworkTools = FrameworkToolsFactory.CreateTools(hWnd);
+            if (frameworkTools == null)
             {
                 WebAppLogger.Error("FindBrowserFromFocus failed - could not create framework tools.");
                 return FindBrowserResultCode.Fail;
@@ -169,7 +169,7 @@ namespace UiPath.WebAppDotNetHook
 
             // Unlike FindBrowserFromPoint, the window of the focused element is not checked
             // against hWnd.
-            IVisual foundBrowserVisual = frameworktTools.FindElementFromFocus(browserDef.Matches);
+            IVisual foundBrowserVisual = frameworkTools.FindElementFromFocus(browserDef.Matches);
             if (foundBrowserVisual == null)
             {
                 WebAppLogger.Error("FindBrowserFromFocus failed - no browser found.");
