@@ -46,8 +46,8 @@ namespace UiPath.WebAppDotNetHook
                 return hwndHost.Handle;
             }
             var ps = PresentationSource.FromVisual(WPFElement) as HwndSource;
-           // An element that is not attached to an HwndSource has no handle.
-           return ps != null ? ps.Handle : IntPtr.Zero;
+            // An element that is not attached to an HwndSource has no handle.
+            return ps != null ? ps.Handle : IntPtr.Zero;
         }
     }
 }
