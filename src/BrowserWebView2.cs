@@ -105,7 +105,7 @@ namespace UiPath.WebAppDotNetHook
             TimeSpan effectiveTimeout = _defaultScriptTimeout;
             if (timeoutOpt != null)
             {
-                var customTimeout = (TimeSpan)timeoutOpt;
+                var customTimeout = timeoutOpt.Value;
                 // NOTE - min timeout limit get configured in js
                 effectiveTimeout = (effectiveTimeout.CompareTo(customTimeout) > 0) ? effectiveTimeout : customTimeout;
             }

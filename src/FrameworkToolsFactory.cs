@@ -39,7 +39,7 @@ namespace UiPath.WebAppDotNetHook
                     return null;
                 }
 
-                IntPtr invalidHandle = new IntPtr(0);
+                IntPtr invalidHandle = IntPtr.Zero;
                 const int maxLoopCount = 100;
                 IFrameworkTools wpfTools = null;
                 IFrameworkTools winFormsTools = null;

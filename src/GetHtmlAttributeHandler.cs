@@ -28,7 +28,7 @@ namespace UiPath.WebAppDotNetHook
                     if (localTargetResult.Status == RequestResultCode.Success)
                     {
                         WebAppLogger.Info("GetHtmlAttributeHandler.Handle - got attribute without injection.");
-                        return await Task.FromResult(localTargetResult);
+                        return localTargetResult;
                     }
                 }
 

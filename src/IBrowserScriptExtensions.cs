@@ -214,8 +214,7 @@ namespace UiPath.WebAppDotNetHook
                     return jsonResult.Status;
                 }
 
-                bool alreadyLoaded = false;
-                if (jsonResult.Data is bool && (alreadyLoaded = (bool)jsonResult.Data))
+                if (jsonResult.Data is bool alreadyLoaded && alreadyLoaded)
                 {
                     WebAppLogger.Info("ScriptRequestHandler.SetupUtilityScripts - scripts already loaded");
                     return RequestResultCode.Success;

@@ -91,7 +91,6 @@ namespace UiPath.WebAppDotNetHook
             if (scriptResult.Status == RequestResultCode.Success &&
                 scriptResult.Data is string scriptResultString &&
                 JsonTools.JsonToDict(scriptResultString) is Dictionary<string, object> scriptResultAsMap &&
-                scriptResultAsMap != null &&
                 JsonTools.ExtractInteger(scriptResultAsMap, "isMatch", out int isMatch) == RequestResultCode.Success &&
                 JsonTools.ExtractObject(scriptResultAsMap, "matchingScore", out JObject matchingScore) == RequestResultCode.Success)
             {

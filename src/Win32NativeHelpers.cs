@@ -36,7 +36,7 @@ namespace UiPath.WebAppDotNetHook
         {
             const int MAX_ITERATIONS = 200; // in case there is a circular chain of dialogs that somehow form a cycle
 
-            var noParent = new IntPtr(0);
+            var noParent = IntPtr.Zero;
             var parentHWnd = Win32Native.GetParent(hWnd);
             int iterations = 0;
             // NOTE - top level HWnds have a parent desktop HWnd, which on different HWnds/operating systems can be a zero or a special desktop handle
