@@ -26,19 +26,13 @@ namespace UiPath.WebAppDotNetHook
 
             // Data contains a map as a serialized json string 
             string asSerializedMap = rawResult.Data as string;
-            if (asSerializedMap == null)
+            if (asSerializedMap != null)
             {
-                // Any Data that is neither a map nor a string, including null, marks a successful
-                // result as having the wrong format; a failed one keeps its own status.
-                if (Status == RequestResultCode.Success)
-                {
-                    Status = RequestResultCode.ScriptResultDoesNotHaveExpectedFormat;
-                }
-                return;
+                Data = JsonTools.JsonToDict(asSerializedMap);
             }
 
-            // A string that does not parse as a map is the wrong format too.
-            Data = JsonTools.JsonToDict(asSerializedMap);
+            // Data that is neither a map nor a string that parses as one, including null, marks a
+            // successful result as having the wrong format; a failed one keeps its own status.
             if (Data == null && Status == RequestResultCode.Success)
             {
                 Status = RequestResultCode.ScriptResultDoesNotHaveExpectedFormat;
