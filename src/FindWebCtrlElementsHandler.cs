@@ -23,7 +23,9 @@ namespace UiPath.WebAppDotNetHook
                 JsonTools.ExtractInteger(offsetsRawResult, "left", out offsetX) != RequestResultCode.Success ||
                 JsonTools.ExtractInteger(offsetsRawResult, "top", out offsetY) != RequestResultCode.Success)
             {
-                return Error(offsetsResult.Status, "could not extract valid offsetX & offsetY.");
+                // As in RequestResult, a successful reply that does not parse into a map reports
+                // ScriptResultDoesNotHaveExpectedFormat rather than Success.
+                return Error(new RequestResult(offsetsResult).Status, "could not extract valid offsetX & offsetY.");
             }
 
             // The caller's request is forwarded unchanged. Only the m_position arrays in its reply
@@ -34,7 +36,7 @@ namespace UiPath.WebAppDotNetHook
                 JsonTools.ExtractInteger(result, "retCode", out retCode) != RequestResultCode.Success ||
                 retCode <= 0 || !result.ContainsKey("results") || !(result["results"] is JArray))
             {
-                return Error(rawResult.Status, "could not parse result json.");
+                return Error(new RequestResult(rawResult).Status, "could not parse result json.");
             }
 
             try
