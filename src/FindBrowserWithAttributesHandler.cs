@@ -52,7 +52,7 @@ namespace UiPath.WebAppDotNetHook
             }
             if (targetBrowser == null)
             {
-                // no match is not an error, we want retCode = 1
+                // no match is not an error, we want resultCode = 1
                 WebAppLogger.Info("FindBrowserWithAttributesHandler: no browser found with given attributes and index.");
                 // Success code with retCode 0 and empty fields signals "not found" without an
                 // error.
@@ -103,10 +103,10 @@ namespace UiPath.WebAppDotNetHook
             var scriptInputs = new BaseScriptInputs(scriptInputJson, timeout, false);
             var result = await browser.Handle(scriptInputs);
             string loadState;
-            long resultAttributesCount;
+            long retCode;
             if (result.Status != RequestResultCode.Success ||
-                !GetHtmlAttributeTools.ExtractGetHtmlAttributeResult(result.Data as String, out loadState, out resultAttributesCount) ||
-                    resultAttributesCount <= 0)
+                !GetHtmlAttributeTools.ExtractGetHtmlAttributeResult(result.Data as String, out loadState, out retCode) ||
+                    retCode <= 0)
             {
                 // Any failure to read the state is reported as still loading, so the caller sees
                 // isBrowserReady 0.
