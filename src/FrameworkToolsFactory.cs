@@ -96,25 +96,25 @@ namespace UiPath.WebAppDotNetHook
                 return null;
             }
 
-            IVisual tools = null;
+            IVisual visual = null;
 
             // WPF is tried first. WinForms is used only if WPF gives no visual.
             if (hasWpf)
             {
-                tools = CreateWpfVisual(elem);
+                visual = CreateWpfVisual(elem);
             }
 
-            if (tools != null)
+            if (visual != null)
             {
-                return tools;
+                return visual;
             }
 
             if (hasWinForms)
             {
-                tools = CreateWinFormsVisual(elem);
+                visual = CreateWinFormsVisual(elem);
             }
 
-            return tools;
+            return visual;
         }
 
         // Private
