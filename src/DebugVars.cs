@@ -24,9 +24,8 @@ namespace UiPath.WebAppDotNetHook
             {
                 var val = Registry.GetValue(@"HKEY_CURRENT_USER\Software\UiPath", "WebExtensionTrace", null);
                 // Only a DWORD value counts; a string value leaves tracing off.
-                if (val != null && val is int) // doc implies we get a String, but that doesn't seem to be the case in practice
+                if (val is int iVal) // doc implies we get a String, but that doesn't seem to be the case in practice
                 {
-                    var iVal = (int)val;
                     return iVal > 0;
                 }
             }
